@@ -191,8 +191,7 @@ namespace KNmFirreWCF
 
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
         {
-            FaultException falla = error as FaultException ?? new FaultException(error.Message);
-            fault = Message.CreateMessage(version, falla.CreateMessageFault(), falla.Action);
+            fault = Message.CreateMessage(version, MessageFault.CreateFault(new FaultCode("Sender"), error.Message), null);
             fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
         }
 
