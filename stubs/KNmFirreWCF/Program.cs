@@ -57,7 +57,7 @@ namespace KNmFirreWCF
         {
             Usuario();
             List<object> filas;
-            if (ProviderName == null || !proveedores.TryGetValue(ProviderName, out filas))
+            if (!proveedores.TryGetValue(ProviderName, out filas))
                 throw new FaultException("Proveedor desconocido: " + ProviderName);
             return filas;
         }
@@ -65,8 +65,8 @@ namespace KNmFirreWCF
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             string clave;
-            string nombre = pDataIN.Length > 0 ? pDataIN[0] as string : null;
-            if (nombre != null && pDataIN.Length > 1 && usuarios.TryGetValue(nombre, out clave) && clave == pDataIN[1] as string)
+            string nombre = pDataIN[0] as string;
+            if (nombre != null && usuarios.TryGetValue(nombre, out clave) && clave == pDataIN[1] as string)
             {
                 usuario = nombre;
                 pDataOUT = new object[] { nombre };
