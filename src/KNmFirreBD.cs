@@ -141,7 +141,7 @@ namespace KNmFirreBD
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + e.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message);
             }
         }
 
@@ -194,7 +194,7 @@ namespace KNmFirreBD
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + e.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message);
             }
         }
 
@@ -229,11 +229,11 @@ namespace KNmFirreBD
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + this.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + e.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message);
             }
         }
 
@@ -254,11 +254,11 @@ namespace KNmFirreBD
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + this.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + e.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message);
             }
         }
 
@@ -279,11 +279,11 @@ namespace KNmFirreBD
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + this.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + e.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message);
             }
         }
 
@@ -304,11 +304,11 @@ namespace KNmFirreBD
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + this.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + e.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message);
             }
         }
 
@@ -332,11 +332,11 @@ namespace KNmFirreBD
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + this.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + e.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message);
             }
         }
 
@@ -418,15 +418,15 @@ namespace KNmFirreBD
             }
             catch (CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + this.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + this.Message);
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + this.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + e.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message);
             }
         }
 
@@ -446,15 +446,15 @@ namespace KNmFirreBD
             }
             catch (CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + "  " + e.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
             }
         }
 
@@ -470,15 +470,15 @@ namespace KNmFirreBD
             }
             catch (CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + "  " + e.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
             }
         }
 
@@ -503,15 +503,15 @@ namespace KNmFirreBD
             }
             catch (CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + "  " + e.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
             }
         }
 
@@ -531,15 +531,15 @@ namespace KNmFirreBD
             }
             catch (CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + "  " + e.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
             }
         }
 
@@ -557,15 +557,15 @@ namespace KNmFirreBD
             }
             catch (CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + "  " + this.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + "  " + e.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
             }
         }
 
@@ -614,7 +614,7 @@ namespace KNmFirreBD
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName.ToString() + "  " + e.Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
             }
         }
         #endregion
