@@ -73,7 +73,7 @@ namespace KNmFirreBD
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
-                throw new System.Runtime.InteropServices.COMException(g_Txterror);
+                throw new COMException(g_Txterror);
             }
         }
 
@@ -114,7 +114,7 @@ namespace KNmFirreBD
             }
             catch (FaultException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.Message);
+                throw new COMException(e.Message);
             }
             catch (CommunicationException)
             {
@@ -141,7 +141,7 @@ namespace KNmFirreBD
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message);
+                throw new COMException(e.GetType().FullName + e.Message);
             }
         }
 
@@ -176,7 +176,7 @@ namespace KNmFirreBD
             }
             catch (FaultException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.Message);
+                throw new COMException(e.Message);
             }
             catch (CommunicationException)
             {
@@ -194,7 +194,7 @@ namespace KNmFirreBD
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message);
+                throw new COMException(e.GetType().FullName + e.Message);
             }
         }
 
@@ -218,7 +218,7 @@ namespace KNmFirreBD
             }
             catch (FaultException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.Message);
+                throw new COMException(e.Message);
             }
             catch (CommunicationException)
             {
@@ -229,11 +229,11 @@ namespace KNmFirreBD
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + this.Message);
+                throw new COMException(e.GetType().FullName + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message);
+                throw new COMException(e.GetType().FullName + e.Message);
             }
         }
 
@@ -245,7 +245,7 @@ namespace KNmFirreBD
             }
             catch (FaultException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.Message);
+                throw new COMException(e.Message);
             }
             catch (CommunicationException)
             {
@@ -254,11 +254,11 @@ namespace KNmFirreBD
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + this.Message);
+                throw new COMException(e.GetType().FullName + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message);
+                throw new COMException(e.GetType().FullName + e.Message);
             }
         }
 
@@ -270,7 +270,7 @@ namespace KNmFirreBD
             }
             catch (FaultException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.Message);
+                throw new COMException(e.Message);
             }
             catch (CommunicationException)
             {
@@ -279,11 +279,11 @@ namespace KNmFirreBD
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + this.Message);
+                throw new COMException(e.GetType().FullName + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message);
+                throw new COMException(e.GetType().FullName + e.Message);
             }
         }
 
@@ -295,7 +295,7 @@ namespace KNmFirreBD
             }
             catch (FaultException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.Message);
+                throw new COMException(e.Message);
             }
             catch (CommunicationException)
             {
@@ -304,11 +304,11 @@ namespace KNmFirreBD
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + this.Message);
+                throw new COMException(e.GetType().FullName + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message);
+                throw new COMException(e.GetType().FullName + e.Message);
             }
         }
 
@@ -324,19 +324,19 @@ namespace KNmFirreBD
             }
             catch (FaultException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.Message);
+                throw new COMException(e.Message);
             }
             catch (CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.Message);
+                throw new COMException(e.Message);
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + this.Message);
+                throw new COMException(e.GetType().FullName + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message);
+                throw new COMException(e.GetType().FullName + e.Message);
             }
         }
 
@@ -363,7 +363,7 @@ namespace KNmFirreBD
             }
             catch (FaultException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.Message);
+                throw new COMException(e.Message);
             }
             catch (CommunicationException e)
             {
@@ -382,7 +382,7 @@ namespace KNmFirreBD
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.Message);
+                throw new COMException(e.Message);
             }
         }
         #endregion
@@ -414,19 +414,19 @@ namespace KNmFirreBD
             }
             catch (FaultException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.Message);
+                throw new COMException(e.Message);
             }
             catch (CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + this.Message);
+                throw new COMException(e.GetType().FullName + this.Message);
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + this.Message);
+                throw new COMException(e.GetType().FullName + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message);
+                throw new COMException(e.GetType().FullName + e.Message);
             }
         }
 
@@ -442,19 +442,19 @@ namespace KNmFirreBD
             }
             catch (FaultException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.Message);
+                throw new COMException(e.Message);
             }
             catch (CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
             }
         }
 
@@ -466,19 +466,19 @@ namespace KNmFirreBD
             }
             catch (FaultException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.Message);
+                throw new COMException(e.Message);
             }
             catch (CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
             }
         }
 
@@ -499,19 +499,19 @@ namespace KNmFirreBD
             }
             catch (FaultException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.Message);
+                throw new COMException(e.Message);
             }
             catch (CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
             }
         }
 
@@ -527,19 +527,19 @@ namespace KNmFirreBD
             }
             catch (FaultException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.Message);
+                throw new COMException(e.Message);
             }
             catch (CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
             }
         }
 
@@ -553,19 +553,19 @@ namespace KNmFirreBD
             }
             catch (FaultException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.Message);
+                throw new COMException(e.Message);
             }
             catch (CommunicationException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + this.Message);
+                throw new COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
             }
         }
 
@@ -587,7 +587,7 @@ namespace KNmFirreBD
             }
             catch (FaultException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.Message);
+                throw new COMException(e.Message);
             }
             catch (CommunicationException)
             {
@@ -614,7 +614,7 @@ namespace KNmFirreBD
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
             }
         }
         #endregion
