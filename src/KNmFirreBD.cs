@@ -15,7 +15,7 @@ namespace KNmFirreBD
     [Guid("43C6276E-CABB-4460-AF62-FF508DA57D06")]
     public interface IKNmFirre
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         Int32 ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError);
         Int32 Generic(Object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -50,8 +50,8 @@ namespace KNmFirreBD
         /// The endpoint arguments from the last Set_Appserver call, kept so that InicializaServer
         /// can rebuild the channel.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
         /// <summary>
         /// This text goes back to the COM client in place of the transport message when a call
         /// fails on a timeout or a communication error and is not retried.
@@ -69,7 +69,7 @@ namespace KNmFirreBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -81,11 +81,11 @@ namespace KNmFirreBD
         /// Stores the arguments before building the channel so that a later reconnect reuses
         /// exactly the same endpoint.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IBridgeContract>(valueA, valueB).Channel;
+            g_host = host;
+            g_port = port;
+            com = new ServiceWrapper<IBridgeContract>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

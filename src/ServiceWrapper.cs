@@ -3,17 +3,16 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a channel factory for the contract T on the server's net.tcp endpoint. valueA is the
-    /// server's host and valueB its port.
+    /// Opens a channel factory for the contract T on the server's net.tcp endpoint at host:port.
     /// </summary>
     public class ServiceWrapper<T>
     {
         ChannelFactory<T> factory;
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmFirreWCF"));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/KNmFirreWCF"));
         }
 
         /// <summary>
