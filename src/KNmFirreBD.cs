@@ -521,9 +521,7 @@ namespace KNmFirreBD
             {
                 object[] pDataINFilter = (object[])pDataIN;
 
-                Int32 intValor = com.GenerarRMT(pDataINFilter);
-
-                return intValor;
+                return com.GenerarRMT(pDataINFilter);
             }
             catch (FaultException e)
             {
